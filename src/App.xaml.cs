@@ -69,9 +69,8 @@ namespace KeyMacro
 
         private static void MyHandler(object sender, System.UnhandledExceptionEventArgs args)
         {
-            CreateLogFileAsync((System.Exception)args.ExceptionObject);
-            // The code exits with code 0 right after starting the log write, without waiting for
-            // it to finish.
+            // Ждём, пока лог записан и файл закрыт, затем выходим с кодом 0
+            CreateLogFileAsync((System.Exception)args.ExceptionObject).Wait();
             System.Environment.Exit(0);
         }
 
@@ -80,12 +79,12 @@ namespace KeyMacro
             // Получаем путь к файлу
             KeyMacro.MainWindow.AddLog("Ошибка:\n" + e.Message);
             string path = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Log.log");
-            using (System.IO.FileStream fstream = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate))
+            using (System.IO.FileStream fstream = new System.IO.FileStream(path, System.IO.FileMode.Create))
             {
                 // The file holds the whole log text, with this error appended as the last entry.
                 byte[] array = System.Text.Encoding.Default.GetBytes(KeyMacro.MainWindow.txtLog);
                 // асинхронная запись массива байт в файл
-                await fstream.WriteAsync(array, 0, array.Length);
+                await fstream.WriteAsync(array, 0, array.Length).ConfigureAwait(false);
             }
         }
 
