@@ -152,10 +152,11 @@ namespace KeyMacro
         #region Перехват клавиатуры
 
         /// <summary>
-        /// Set on the first KeyDown and cleared on KeyUp, so a held key is recorded once, not once
-        /// per auto-repeat.
+        /// The last recorded key: set on its first KeyDown and cleared on its own KeyUp, so a held
+        /// key is recorded once, not once per auto-repeat, and a key pressed while it is held is
+        /// still recorded.
         /// </summary>
-        bool stopKey = false;
+        System.Windows.Input.Key stopKey = System.Windows.Input.Key.None;
         /// <summary>Запись нажатий на клавиатуру</summary>
         private void Window_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
@@ -182,7 +183,7 @@ namespace KeyMacro
                 else
                 {
                     //stopKey - антипотор (программно укорачивает нажатия клавиш)
-                    if (!stopKey)
+                    if (stopKey != e.Key)
                     {
                         //Получаем Keys нажатой клавиши
                         Keys key = (Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
@@ -196,7 +197,7 @@ namespace KeyMacro
                         KeysList k = new KeysList() { Name = ConvertNameKey(e.Key.ToString()), Key = key };
                         //Записывает название и составляющую клавиши в лист
                         keyList.Add(k);
-                        stopKey = true;
+                        stopKey = e.Key;
                     }
                 }
             }
@@ -217,7 +218,8 @@ namespace KeyMacro
         /// <summary>Разрешает на форме записывать клавишу</summary>
         private void Window_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            stopKey = false;
+            if (e.Key == stopKey)
+                stopKey = System.Windows.Input.Key.None;
         }
 
         /// <summary>Мышь записывается только при включённой записи как кнопка на клавиатуре</summary>
