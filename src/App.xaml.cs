@@ -69,9 +69,9 @@ namespace KeyMacro
 
         private static void MyHandler(object sender, System.UnhandledExceptionEventArgs args)
         {
-            // Ждём, пока лог записан и файл закрыт, затем выходим с кодом 0
+            // Ждём, пока лог записан и файл закрыт, затем выходим с кодом ошибки
             CreateLogFileAsync((System.Exception)args.ExceptionObject).Wait();
-            System.Environment.Exit(0);
+            System.Environment.Exit(1);
         }
 
         private static async Task CreateLogFileAsync(System.Exception e)
