@@ -22,7 +22,7 @@ namespace KeyMacro
 
         /// <summary>
         /// With add false, the fields are filled from MainWindow.selectItemMacro; if it or its key
-        /// list is null, the form opens empty.
+        /// list is null, the form opens empty; with no selected macro, saving adds a new one.
         /// </summary>
         public AddMacro(bool add)
         {
@@ -490,7 +490,7 @@ namespace KeyMacro
                 keysList.Add(item.Key);
             }
             
-            if (addMacro)
+            if (addMacro || MainWindow.selectItemMacro == null)
             {
                 //Добавляем макрос в лист
                 MainWindow.Macro m = new MainWindow.Macro
