@@ -26,8 +26,8 @@ namespace KeyMacro
         }
 
         /// <summary>
-        /// Both this initializer and the constructor create an icon, so the instance made in the
-        /// constructor is the one that is used.
+        /// Both this initializer and the constructor create an icon; the constructor disposes this
+        /// one, so the instance made in the constructor is the one that is used.
         /// </summary>
         public static Forms.NotifyIcon _notifyIcon = new Forms.NotifyIcon();
 
@@ -38,6 +38,7 @@ namespace KeyMacro
 
         public App()
         {
+            _notifyIcon.Dispose();
             _notifyIcon = new Forms.NotifyIcon();
         }
 
