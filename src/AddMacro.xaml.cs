@@ -190,7 +190,7 @@ namespace KeyMacro
 
                         // Alt comes in as Key.System in WPF, so the virtual key from it is
                         // replaced by Keys.Alt.
-                        if (e.Key.ToString() == "System")
+                        if (e.Key == System.Windows.Input.Key.System)
                             key = Keys.Alt;
 
                         //Создаём пункт листа
